@@ -42,7 +42,7 @@ namespace TelleZa
         private void OnDestroy()
         {
             // Removes only the patches made under this Harmony ID.
-            harmony?.UnpatchSelf();
+            harmony?.UnpatchAll(harmony.Id);
         }
     }
 }
