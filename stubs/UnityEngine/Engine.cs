@@ -28,13 +28,15 @@ namespace UnityEngine
             Time.deltaTime = dt;
             Time.time += dt;
             Input.BeginFrame();
+            // A coroutine started during this frame first resumes on the next one.
+            Coroutine[] running = coroutines.ToArray();
             List<Behaviour> live = objects.Where(o => o.activeInHierarchy)
                 .SelectMany(o => o.components.OfType<Behaviour>()).Where(b => b.enabledSelf && b.awoken).ToList();
             foreach (Behaviour b in live)
                 if (!b.started && b.isActiveAndEnabled) { b.started = true; Send(b, "Start"); }
             foreach (Behaviour b in live)
                 if (b != null && b.isActiveAndEnabled) Send(b, "Update");
-            foreach (Coroutine c in coroutines.ToArray())
+            foreach (Coroutine c in running)
             {
                 if (c.owner == null || !c.owner.gameObject.activeInHierarchy) coroutines.Remove(c);
                 else if (Time.time >= c.resumeAt && !c.Step()) coroutines.Remove(c);

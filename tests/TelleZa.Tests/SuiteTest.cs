@@ -44,6 +44,9 @@ namespace TelleZa.Tests
         protected static void Press(string section, string name) => ((ConfigButton)Config[section, name]).Press();
         protected static int Calls(string method) => GameTrace.Calls.Count(c => c == method);
 
+        protected static T Find<T>(string name) where T : Component =>
+            ((T[])UnityEngine.Object.FindObjectsOfType(typeof(T))).FirstOrDefault(c => c.name == name);
+
         /// <summary>The screen listing's line for the element, trimmed, or null when it isn't shown.</summary>
         protected static string Shown(string element) => Engine.ScreenListing().Split('\n')
             .Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith(element + " "));
