@@ -17,15 +17,11 @@ namespace Configgy
     {
         public string Path { get; }
         public string DisplayName { get; }
-        public int OrderInList { get; }
-        public string Description { get; }
 
         public ConfiggableAttribute(string path = null, string displayName = null, int orderInList = 0, string description = null)
         {
             Path = path;
             DisplayName = displayName;
-            OrderInList = orderInList;
-            Description = description;
         }
     }
 
@@ -104,14 +100,9 @@ namespace Configgy
     {
         static readonly Dictionary<string, ConfigBuilder> built = new Dictionary<string, ConfigBuilder>();
         readonly Dictionary<(string, string), ConfigElement> elements = new Dictionary<(string, string), ConfigElement>();
-        public string GUID { get; }
-        public string DisplayName { get; }
+        readonly string guid;
 
-        public ConfigBuilder(string guid = null, string menuName = null)
-        {
-            GUID = guid;
-            DisplayName = menuName;
-        }
+        public ConfigBuilder(string guid = null, string menuName = null) { this.guid = guid; }
 
         /// <summary>The builder that last built under this GUID.</summary>
         public static ConfigBuilder Find(string guid) => built.TryGetValue(guid, out ConfigBuilder b) ? b : null;
@@ -133,7 +124,7 @@ namespace Configgy
                     elements[(element.Section, element.Name)] = element;
                 }
             }
-            built[GUID ?? ""] = this;
+            built[guid ?? ""] = this;
         }
     }
 }
