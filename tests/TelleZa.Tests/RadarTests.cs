@@ -51,7 +51,7 @@ namespace TelleZa.Tests
             Assert.StartsWith("RadarBlip_0 pos=(0, 72) size=(11.9, 11.9) color=(1, 1, 1,", Shown("RadarBlip_0"));
             Assert.StartsWith("RadarBlip_1 pos=(72, 0) size=(16.1, 16.1) rot=-90 color=(1, 0.88, 0.1,", Shown("RadarBlip_1"));
             Assert.StartsWith("RadarBlip_2 pos=(0, -72) size=(18.9, 18.9) rot=180 color=(1, 0.1, 0.1,", Shown("RadarBlip_2"));
-            Assert.StartsWith("RadarBlip_3 pos=(-50.912, 50.912)", Shown("RadarBlip_3"));
+            Assert.StartsWith("RadarBlip_3 pos=(-50.912, 50.912) size=(11.9, 11.9) color", Shown("RadarBlip_3"));
             Assert.Equal(new[] { "dot", "arrow", "diamond", "dot" }, Enumerable.Range(0, 4).Select(i => Shape(Blip(i))));
 
             Level.Camera.transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
