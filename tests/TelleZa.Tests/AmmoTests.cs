@@ -129,10 +129,10 @@ namespace TelleZa.Tests
             Level.Punch.ParryProjectile();
             Assert.Equal(Ammo.MaxAmmo, Ammo.CurrentAmmo);
             Spend();
-            Level.Style.AddPoints(100, "ultrakill.projectileboost");
+            Level.Style.AddPoints(100, "style.projectileboost");
             Assert.Equal(Ammo.MaxAmmo, Ammo.CurrentAmmo);
             Spend();
-            Level.Style.AddPoints(100, "ultrakill.kill");
+            Level.Style.AddPoints(100, "style.kill");
             Assert.Equal(1, Ammo.CurrentAmmo[0]);
         }
 
