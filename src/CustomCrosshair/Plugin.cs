@@ -122,6 +122,7 @@ namespace CustomCrosshair
         {
             if (Instance != null)
             {
+                if (Instance.customFileSprite != null) { Destroy(Instance.customFileSprite.texture); Destroy(Instance.customFileSprite); }
                 Instance.customFileSprite = null;
                 // -1 matches no CrosshairStyle, so the next Update sees a shape change and calls
                 // BuildOrLoadSprite, which rereads the file because customFileSprite is now null.
@@ -294,6 +295,8 @@ namespace CustomCrosshair
             if (activeSprite == null || currentShape != cachedShape)
             {
                 cachedShape = currentShape;
+                // A built shape is freed with its texture; the cached custom image is kept.
+                if (activeSprite != null && activeSprite != customFileSprite) { Destroy(activeSprite.texture); Destroy(activeSprite); }
                 activeSprite = BuildOrLoadSprite(currentShape);
                 crosshairImage.sprite = activeSprite;
             }
@@ -827,6 +830,7 @@ namespace CustomCrosshair
                     // The rect covers the whole decoded image.
                     return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                 }
+                Destroy(tex);
             }
             catch (Exception ex)
             {

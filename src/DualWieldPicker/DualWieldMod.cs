@@ -340,6 +340,9 @@ namespace DualWieldPicker
             Component[] dwComponents = MonoSingleton<GunControl>.Instance.GetComponentsInChildren(typeof(DualWield), true);
             foreach (Component c in dwComponents)
             {
+                // Detached first, so a recount in this frame no longer sees the arm that Destroy
+                // removes only at the end of the frame.
+                if (c != null) c.transform.SetParent(null, false);
                 if (c != null) Destroy(c.gameObject);
             }
 

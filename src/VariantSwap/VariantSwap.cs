@@ -243,6 +243,10 @@ namespace VariantSwap
             int cutSize = 12;
             int borderThickness = 4;
 
+            // The sprites of the previous opacity are freed with their textures.
+            if (normalSprite != null) { Destroy(normalSprite.texture); Destroy(normalSprite); }
+            if (pressedSprite != null) { Destroy(pressedSprite.texture); Destroy(pressedSprite); }
+
             Texture2D texNormal = new Texture2D(size, size, TextureFormat.RGBA32, false);
             texNormal.filterMode = FilterMode.Point;
 
@@ -518,8 +522,9 @@ namespace VariantSwap
                     if (prefab == null)
                     {
                         // If the asset isn't loaded yet, this blocks the main thread until the
-                        // synchronous load finishes.
-                        prefab = Addressables.LoadAssetAsync<GameObject>(r).WaitForCompletion();
+                        // synchronous load finishes. Loading through the reference keeps the
+                        // asset on it, so later swaps reuse it instead of loading it again.
+                        prefab = r.LoadAssetAsync<GameObject>().WaitForCompletion();
                     }
 
                     if (prefab == null) continue;

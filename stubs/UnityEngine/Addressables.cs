@@ -11,6 +11,9 @@ namespace UnityEngine.AddressableAssets
 
         /// <summary>Host: a reference to an asset that is not loaded yet.</summary>
         public AssetReference(Object asset) { stored = asset; }
+
+        /// <summary>Loads the asset and keeps it on this reference.</summary>
+        public AsyncOperationHandle<T> LoadAssetAsync<T>() where T : Object => Addressables.LoadAssetAsync<T>(this);
     }
 
     public static class Addressables
