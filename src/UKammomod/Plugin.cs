@@ -226,7 +226,7 @@ namespace UKammomod
                     if (ng != null && !ng.altVersion)
                     {
                         // Try to consume 20 ammo for the alt-fire sawblade throw
-                        AmmoPatches.AltFireAllowed = TryConsumeAmmo(2, 20);
+                        AmmoPatches.AltFireAllowed = TryConsumeAmmo(2, AmmoPatches.NailgunAltFireCost);
                         // Grant a 0.75s window for the attack prefix, animation event & execution patches to run
                         AmmoPatches.AltFireFreeUntil = Time.time + 0.75f;
                     }
@@ -434,8 +434,8 @@ namespace UKammomod
                         else if (ry > 21f && ry <= 44f)
                         {
                             // The cone's half-width falls linearly from 11 at ry 21 to 0 at ry 44.
-                            float tc_R = 11f * (1f - ((ry - 21f) / 23f));
-                            if (Mathf.Abs(rx) <= tc_R) pixels[y * W + x] = col;
+                            float coneHW = 11f * (1f - ((ry - 21f) / 23f));
+                            if (Mathf.Abs(rx) <= coneHW) pixels[y * W + x] = col;
                         }
                         // Two elegant angled tail fins
                         else if (ry >= -40f && ry <= -12f && Mathf.Abs(rx) > 13f && Mathf.Abs(rx) <= 24f)
@@ -722,7 +722,7 @@ namespace UKammomod
 
             for (int i = 0; i < 5; i++)
             {
-                GameObject row = new GameObject(string.Format("Row_{0}", (int)i));
+                GameObject row = new GameObject(string.Format("Row_{0}", i));
                 row.transform.SetParent(hudContainer, false);
                 slotRows[i] = row;
 
