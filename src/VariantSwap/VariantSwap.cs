@@ -256,11 +256,11 @@ namespace VariantSwap
             // Translucent dark gunmetal backdrop
             Color darkGunmetal = new Color(0.1f, 0.1f, 0.09f, opacity);
             Color stoneWhite = Color.white;
-            Color clear = new Color(0f, 0f, 0f, 0f);
+            Color clear = Color.clear;
 
             float center = (size - 1) / 2f;
-            float innerRadius = 16.5f;
-            float outerRadius = 11.5f;
+            float outerRadius = 16.5f;
+            float innerRadius = 11.5f;
 
             for (int y = 0; y < size; y++)
             {
@@ -292,7 +292,7 @@ namespace VariantSwap
                     }
 
                     // Clean thick circular swap cycle icon
-                    bool isArrowIcon = IsCircularSwapArrowPixel(x, y, center, outerRadius, innerRadius);
+                    bool isArrowIcon = IsCircularSwapArrowPixel(x, y, center, innerRadius, outerRadius);
 
                     // Pixels can only reach here if they lie inside the border, so the arrow can
                     // never overwrite the frame.
@@ -338,21 +338,21 @@ namespace VariantSwap
             bool ringPart2 = dist >= innerR && dist <= outerR && angle >= 195f && angle <= 335f;
 
             // Arrowhead on the right side of the ring
-            float headT_dx = dx - 14f; // Triangle center x offset
+            float rightHeadDx = dx - 14f; // Triangle center x offset
             // The first triangle is centred 14 right and 1 below centre, which lands in the ring's
-            // right-hand gap between 335° and 15°. It is 0 wide at headT_dy = -4.5 and 7.125 wide
+            // right-hand gap between 335° and 15°. It is 0 wide at rightHeadDy = -4.5 and 7.125 wide
             // at +3, so its tip points toward lower y.
-            float headT_dy = dy - (-1f); // Triangle center y offset
-            bool triangleT_upper = headT_dy <= 3f && headT_dy >= -4.5f && Mathf.Abs(headT_dx) <= (headT_dy + 4.5f) * 0.95f;
+            float rightHeadDy = dy - (-1f); // Triangle center y offset
+            bool rightArrowhead = rightHeadDy <= 3f && rightHeadDy >= -4.5f && Mathf.Abs(rightHeadDx) <= (rightHeadDy + 4.5f) * 0.95f;
 
             // Arrowhead on the left side of the ring
-            float headB_dx = dx - (-14f);
-            float headB_dy = dy - 1f;
+            float leftHeadDx = dx - (-14f);
+            float leftHeadDy = dy - 1f;
             // The second triangle mirrors the first, centred 14 left and 1 above, inside the
             // left-hand gap between 155° and 195°, with its tip toward higher y.
-            bool triangleT_lower = headB_dy >= -3f && headB_dy <= 4.5f && Mathf.Abs(headB_dx) <= (4.5f - headB_dy) * 0.95f;
+            bool leftArrowhead = leftHeadDy >= -3f && leftHeadDy <= 4.5f && Mathf.Abs(leftHeadDx) <= (4.5f - leftHeadDy) * 0.95f;
 
-            return ringPart1 || ringPart2 || triangleT_upper || triangleT_lower;
+            return ringPart1 || ringPart2 || rightArrowhead || leftArrowhead;
         }
 
         /// <summary>
