@@ -565,9 +565,7 @@ namespace CrosshairRadar
             // Each setting is validated every frame, so a bad value typed in the menu only changes
             // how the radar looks and never breaks the layout maths.
             float radius = (RingRadius != null && RingRadius.Value > 5f) ? Mathf.Clamp(RingRadius.Value, 20f, 350f) : 72f;
-            float blipBase = (BlipSize != null && BlipSize.Value > 2f)
-
- ? Mathf.Clamp(BlipSize.Value, 6f, 64f) : 14f;
+            float blipBase = (BlipSize != null && BlipSize.Value > 2f) ? Mathf.Clamp(BlipSize.Value, 6f, 64f) : 14f;
             float maxRange = (MaxRange != null && MaxRange.Value > 5f) ? Mathf.Clamp(MaxRange.Value, 10f, 300f) : 65f;
             float alphaBase = (Opacity != null && Opacity.Value > 0.01f) ? Mathf.Clamp01(Opacity.Value) : 0.95f;
 
